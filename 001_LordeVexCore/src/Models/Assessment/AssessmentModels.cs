@@ -105,3 +105,97 @@ public class GeneratedArtifacts
     public string? JsonExportPath { get; set; }
     public List<string> AdditionalFiles { get; set; } = new();
 }
+
+/// <summary>
+/// The scanned server and database, as the scan context read them.
+/// </summary>
+public class SourceSystemInfo
+{
+    public string ServerName { get; set; } = string.Empty;
+    public string DatabaseName { get; set; } = string.Empty;
+    public string SqlServerVersion { get; set; } = string.Empty;
+    public string Edition { get; set; } = string.Empty;
+    public string CollationName { get; set; } = string.Empty;
+    public DateTime ScannedAtUtc { get; set; }
+}
+
+/// <summary>
+/// Object counts of the scanned database.
+/// </summary>
+public class InventorySummary
+{
+    public int TableCount { get; set; }
+    public int ViewCount { get; set; }
+    public int ProcedureCount { get; set; }
+    public int FunctionCount { get; set; }
+    public int TriggerCount { get; set; }
+    public int IndexCount { get; set; }
+    public int ConstraintCount { get; set; }
+    public int UserDefinedTypeCount { get; set; }
+    public int TotalObjectCount { get; set; }
+    public long TotalRowCount { get; set; }
+    public bool HasLinkedServers { get; set; }
+    public bool HasClrAssemblies { get; set; }
+}
+
+/// <summary>
+/// One rule's points summed over all scored objects, with the objects it touched by type.
+/// </summary>
+public class ComplexityDriver
+{
+    public string RuleName { get; set; } = string.Empty;
+    public string Description { get; set; } = string.Empty;
+    public string MigrationImpact { get; set; } = string.Empty;
+    public int TotalScore { get; set; }
+    public int AffectedObjectCount { get; set; }
+    public int AffectedProcedures { get; set; }
+    public int AffectedViews { get; set; }
+    public int AffectedFunctions { get; set; }
+}
+
+/// <summary>
+/// A named migration risk with its severity.
+/// </summary>
+public class RiskDriver
+{
+    public string Name { get; set; } = string.Empty;
+    public string Severity { get; set; } = string.Empty;
+    public string Description { get; set; } = string.Empty;
+    public int AffectedObjectCount { get; set; }
+}
+
+/// <summary>
+/// A numbered finding (F001, F002, ...) of the assessment.
+/// </summary>
+public class AssessmentFinding
+{
+    public string FindingId { get; set; } = string.Empty;
+    public string Category { get; set; } = string.Empty;
+    public string Severity { get; set; } = string.Empty;
+    public string Title { get; set; } = string.Empty;
+    public string Detail { get; set; } = string.Empty;
+    public List<string> AffectedObjects { get; set; } = new();
+}
+
+/// <summary>
+/// A numbered recommendation (R001, R002, ...) of the assessment.
+/// </summary>
+public class AssessmentRecommendation
+{
+    public string RecommendationId { get; set; } = string.Empty;
+    public string Priority { get; set; } = string.Empty;
+    public string Title { get; set; } = string.Empty;
+    public string Detail { get; set; } = string.Empty;
+    public List<string> RelatedFindingIds { get; set; } = new();
+}
+
+/// <summary>
+/// One scanned object; tables carry no complexity.
+/// </summary>
+public class AssessmentObject
+{
+    public string ObjectType { get; set; } = string.Empty;
+    public string Schema { get; set; } = string.Empty;
+    public string Name { get; set; } = string.Empty;
+    public ObjectComplexity? Complexity { get; set; }
+}
