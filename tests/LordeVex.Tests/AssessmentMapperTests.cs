@@ -70,7 +70,24 @@ public class AssessmentMapperTests
 
         Assert.Equal(7, result.Loe.Workstreams.Count);
         Assert.Equal(8.1, result.Loe.TotalMinDays);
+        // Procedure 2.5 x cursor 1.5 x MERGE 1.25, plus the encrypted function 4.0 x 1.5.
+        Assert.Equal(10.7, result.Loe.Workstreams.Single(w => w.Workstream == "SPs and UDFs").MaxDays);
         Assert.Equal(result.Loe.TotalMaxDays, result.Loe.Workstreams.Sum(w => w.MaxDays), 1);
+    }
+
+    [Fact]
+    public void Effort_adds_the_linked_server_and_clr_overheads_and_the_cursor_multiplier()
+    {
+        var db = new DatabaseInfo { HasLinkedServers = true, ClrObjects = new ClrObjectCounts { Procedures = 1 } };
+        db.Procedures.Add(new ProcedureInfo { SchemaName = "dbo", ProcedureName = "p", Complexity = Calculator.CalculateComplexity("DECLARE c CURSOR FOR SELECT 1") });
+        db.ComplexityStatistics = new ComplexityStatistics { TotalObjects = 1, LowComplexityCount = 1, LowComplexityPercentage = 100 };
+
+        var workstreams = new AssessmentMapper().Map(db, new ScanContext()).Loe.Workstreams;
+
+        var overheads = workstreams.Single(w => w.Workstream == "DB-Level Overheads");
+        Assert.Equal((5.0, 13.0), (overheads.MinDays, overheads.MaxDays));   // linked server 3-8, CLR 2-5
+        var procedures = workstreams.Single(w => w.Workstream == "SPs and UDFs");
+        Assert.Equal((0.5, 1.5), (procedures.MinDays, procedures.MaxDays));   // Low 0.5-1.0, cursor x1.5
     }
 
     [Fact]

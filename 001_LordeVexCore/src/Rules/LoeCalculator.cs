@@ -148,13 +148,13 @@ public static class LoeCalculator
 
         // Each overhead is added at most once per database when the named risk driver is present.
         // The count of affected items does not scale it, including the CLR "Each" options.
-        if (a.Risk?.RiskDrivers.Any(r => r.Name == "Linked Servers") == true)
+        if (a.Risk?.RiskDrivers.Any(r => r.Name == "Linked Server Integration") == true)
         {
             min += opts.LinkedServerOverheadMinDays;
             max += opts.LinkedServerOverheadMaxDays;
         }
 
-        if (a.Risk?.RiskDrivers.Any(r => r.Name == "CLR Assemblies") == true)
+        if (a.Risk?.RiskDrivers.Any(r => r.Name == "CLR Assembly Dependencies") == true)
         {
             min += opts.ClrAssemblyOverheadMinDaysEach;
             max += opts.ClrAssemblyOverheadMaxDaysEach;
@@ -209,9 +209,9 @@ public static class LoeCalculator
         // drivers reaches 22.5 max days.
         if (drivers.Contains("CLR EXTERNAL NAME")) max *= opts.ClrExternalNameMultiplier;
         if (drivers.Contains("Encrypted module")) max *= opts.EncryptedMultiplier;
-        if (drivers.Contains("Cursor usage")) max *= opts.CursorMultiplier;
-        if (drivers.Contains("MERGE statement")) max *= opts.MergeMultiplier;
-        if (drivers.Contains("Cross-database ref")) max *= opts.CrossDatabaseMultiplier;
+        if (drivers.Contains("Cursor Usage")) max *= opts.CursorMultiplier;
+        if (drivers.Contains("MERGE Statement")) max *= opts.MergeMultiplier;
+        if (drivers.Contains("Cross-Database Reference")) max *= opts.CrossDatabaseMultiplier;
 
         return (1, max);
     }
