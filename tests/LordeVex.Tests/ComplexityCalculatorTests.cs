@@ -50,6 +50,14 @@ public class ComplexityCalculatorTests
     }
 
     [Fact]
+    public void A_four_part_linked_server_name_counts_as_one_reference()
+    {
+        var result = _calculator.CalculateComplexity("SELECT * FROM Srv.OtherDb.dbo.Customers; SELECT * FROM [Srv].[Db].[dbo].[T]");
+
+        Assert.Equal(20, result.RuleScores["Cross-Database Reference"]);
+    }
+
+    [Fact]
     public void An_encrypted_module_is_high_on_its_own()
     {
         var result = _calculator.CalculateComplexity(string.Empty, true, false, new ClrObjectCounts());

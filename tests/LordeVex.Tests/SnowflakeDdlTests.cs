@@ -21,6 +21,7 @@ public class SnowflakeDdlTests
                 new ColumnInfo { ColumnName = "Total", DataType = "decimal", IsComputed = true, IsNullable = true, ColumnId = 5 },
                 new ColumnInfo { ColumnName = "Created", DataType = "datetime2", Precision = 3, IsNullable = false, ColumnId = 3 },
                 new ColumnInfo { ColumnName = "Key", DataType = "uniqueidentifier", IsNullable = true, ColumnId = 6 },
+                new ColumnInfo { ColumnName = "Version", DataType = "timestamp", MaxLength = 8, IsNullable = false, ColumnId = 7 },
             ]
         };
 
@@ -29,7 +30,7 @@ public class SnowflakeDdlTests
         var expected = string.Join(Environment.NewLine,
             "CREATE OR REPLACE TABLE \"dbo\".\"Order/Items\"",
             "(",
-            "    \"Id\" INTEGER NOT NULL,\n    \"Amount\" NUMBER(18,2),\n    \"Created\" TIMESTAMP_NTZ(3) NOT NULL,\n    \"Notes\" VARCHAR(16777216),\n    \"Key\" VARCHAR(36)",
+            "    \"Id\" INTEGER NOT NULL,\n    \"Amount\" NUMBER(18,2),\n    \"Created\" TIMESTAMP_NTZ(3) NOT NULL,\n    \"Notes\" VARCHAR(16777216),\n    \"Key\" VARCHAR(36),\n    \"Version\" BINARY(8) NOT NULL",
             ");",
             "");
         Assert.Equal(expected, ddl);

@@ -62,7 +62,7 @@ public static class SnowflakeTypeMapper
             "DATETIME2" => FormatDateTime2(precision),
             "SMALLDATETIME" => "TIMESTAMP_NTZ",
             "DATETIMEOFFSET" => "TIMESTAMP_TZ", // Preserves timezone offset like SQL Server
-            "TIMESTAMP" => "TIMESTAMP_NTZ", // or TIMESTAMP_LTZ - using NTZ as default
+            "TIMESTAMP" => "BINARY(8)", // SQL Server timestamp is rowversion: an 8-byte binary counter, not a date
 
             // Character types
             // CHAR(n) → CHAR(n) if n<=16,777,216

@@ -35,17 +35,22 @@ public class CrossDatabaseReferenceRule : IComplexityRule
         }
 
         // Matches are keyed by start index, so a name found by several patterns at the same
-        // position counts once. The same name written at two positions counts twice.
+        // position counts once, and a dbo name inside a four-part name is part of that name.
+        // The same name written at two positions counts twice.
         var matchIndices = new HashSet<int>();
+        var fourPartMatches = FourPartPattern.Matches(definition);
 
-        foreach (Match match in FourPartPattern.Matches(definition))
+        foreach (Match match in fourPartMatches)
         {
             matchIndices.Add(match.Index);
         }
 
         foreach (Match match in ThreePartDboPattern.Matches(definition))
         {
-            matchIndices.Add(match.Index);
+            if (!fourPartMatches.Any(m => match.Index >= m.Index && match.Index < m.Index + m.Length))
+            {
+                matchIndices.Add(match.Index);
+            }
         }
 
         foreach (Match match in DoubleDotPattern.Matches(definition))
@@ -54,7 +59,7 @@ public class CrossDatabaseReferenceRule : IComplexityRule
         }
 
         // For example, a.dbo.b.c matched by both the four-part and dbo patterns at one index adds
-        // 10, not 20.
+        // 10, not 20, and so does srv.db.dbo.t, whose dbo match starts at db.
         return matchIndices.Count * 10;
     }
 }
