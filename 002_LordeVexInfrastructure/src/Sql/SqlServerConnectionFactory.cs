@@ -20,7 +20,15 @@ public class SqlServerConnectionFactory
         var connectionString = BuildConnectionStringFromConfig(configPath);
 
         var connection = new SqlConnection(connectionString);
-        connection.Open();
+        try
+        {
+            connection.Open();
+        }
+        catch
+        {
+            connection.Dispose();
+            throw;
+        }
 
         return connection;
     }
@@ -43,8 +51,10 @@ public class SqlServerConnectionFactory
 
         var config = deserializer.Deserialize<LordeVexConfig>(yaml);
 
-        // An empty YAML document can deserialize to null, in which case this dereference throws.
-        return BuildConnectionString(config.Connection);
+        // An empty YAML document deserializes to null, and a connection key with no value to a null
+        // section; both are a config error.
+        return BuildConnectionString(config?.Connection
+            ?? throw new InvalidOperationException($"Config file has no connection section: {configPath}"));
     }
 
     private static string BuildConnectionString(ConnectionConfig cfg)
