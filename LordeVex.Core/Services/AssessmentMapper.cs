@@ -3,24 +3,23 @@ using System.Collections.Generic;
 using System.Linq;
 using LordeVex.Core.Models;
 using LordeVex.Core.Models.Assessment;
-using SqlDriver = LordeVex.Core.Rules.DriverCatalog;
 using LordeVex.Core.Rules;
 
 namespace LordeVex.Core.Services;
 
 public class AssessmentMapper : IAssessmentMapper
 {
-    private readonly LordeVex.Core.Rules.ScoringOptions _opts;
+    private readonly ScoringOptions _opts;
     private const string NotCalculated = "NotCalculated";
 
-    public AssessmentMapper() : this(new LordeVex.Core.Rules.ScoringOptions()) { }
+    public AssessmentMapper() : this(new ScoringOptions()) { }
 
     /// <summary>
     /// A null options argument falls back to default ScoringOptions rather than throwing.
     /// </summary>
-    public AssessmentMapper(LordeVex.Core.Rules.ScoringOptions options)
+    public AssessmentMapper(ScoringOptions options)
     {
-        _opts = options ?? new LordeVex.Core.Rules.ScoringOptions();
+        _opts = options ?? new ScoringOptions();
     }
 
     /// <summary>
@@ -153,7 +152,7 @@ public class AssessmentMapper : IAssessmentMapper
 
         // Only rules with positive points count; each object adds at most one to its type's count
         // per rule, assuming RuleScores holds each rule once.
-        static void Acc(string objectType, ComplexityResult? cr, ref Dictionary<string, (int score, int byProc, int byView, int byFunc)> agg)
+        static void Acc(string objectType, ComplexityResult? cr, Dictionary<string, (int score, int byProc, int byView, int byFunc)> agg)
         {
             if (cr == null) return;
             foreach (var (name, pts) in cr.RuleScores)
@@ -169,9 +168,9 @@ public class AssessmentMapper : IAssessmentMapper
             }
         }
 
-        foreach (var p in db.Procedures) Acc("Procedure", p.Complexity, ref agg);
-        foreach (var v in db.Views)      Acc("View",      v.Complexity, ref agg);
-        foreach (var f in db.Functions)  Acc("Function",  f.Complexity, ref agg);
+        foreach (var p in db.Procedures) Acc("Procedure", p.Complexity, agg);
+        foreach (var v in db.Views)      Acc("View",      v.Complexity, agg);
+        foreach (var f in db.Functions)  Acc("Function",  f.Complexity, agg);
 
         // Sort by (impact weight DESC, points DESC) — impact is the primary signal.
         // Sorting by raw points alone allows a single-occurrence High-impact driver to
@@ -181,7 +180,7 @@ public class AssessmentMapper : IAssessmentMapper
             {
                 // Impact comes from DriverCatalog, not from the points, so ordering depends on
                 // catalog metadata.
-                var m = SqlDriver.Get(kvp.Key);
+                var m = DriverCatalog.Get(kvp.Key);
                 var (score, byProc, byView, byFunc) = kvp.Value;
                 return new ComplexityDriver
                 {
@@ -322,7 +321,7 @@ public class AssessmentMapper : IAssessmentMapper
         var medPct = stats.MediumComplexityPercentage;
         // Example with weights 0.5 and 0.25: 20% High and 40% Medium give 10 + 10 = 20 points
         // before the cap.
-        var distPoints = Math.Min((double)_opts.DistributionMaxPoints,
+        var distPoints = Math.Min(_opts.DistributionMaxPoints,
             highPct * _opts.DistributionHighWeight + medPct * _opts.DistributionMediumWeight);
 
         // ── 2. Peak score bonus (0–Xmax points) ──────────────────────────────
@@ -331,7 +330,7 @@ public class AssessmentMapper : IAssessmentMapper
         var avgPeak = scores.Take(peakN).Average();
         // Example: top scores 80 and 60 with divisor 10 give an average of 70 and 7 points before
         // the cap.
-        var peakPoints = Math.Min((double)_opts.PeakScoreMaxPoints, avgPeak / _opts.PeakScoreDivisor);
+        var peakPoints = Math.Min(_opts.PeakScoreMaxPoints, avgPeak / _opts.PeakScoreDivisor);
 
         // ── 3. Blocker bonus (0–Xmax points) ──────────────────────────────────────
         var blockerPoints = 0.0;
@@ -340,7 +339,7 @@ public class AssessmentMapper : IAssessmentMapper
         if (encryptedCount > 0) blockerPoints += _opts.BlockerEncryptedPoints;
         // Each blocker counts once regardless of how many objects it affects; encrypted code adds
         // the same points for one object as for fifty.
-        blockerPoints = Math.Min((double)_opts.BlockerMaxPoints, blockerPoints);
+        blockerPoints = Math.Min(_opts.BlockerMaxPoints, blockerPoints);
 
         // ── 4. Concentration bonus (0–Xmax points) ──────────────────────────────
         // If the total complexity score is dominated by the top objects → extra weight
@@ -357,7 +356,7 @@ public class AssessmentMapper : IAssessmentMapper
                 // Example: top 3 sum 300 of total 500 gives 60%; with threshold 40 and divisor 5
                 // that is 4 points before the cap.
                 var concentrationPct = (double)topNSum / totalSum * 100.0;
-                concentrationPoints = Math.Min((double)_opts.ConcentrationMaxPoints,
+                concentrationPoints = Math.Min(_opts.ConcentrationMaxPoints,
                     Math.Max(0, (concentrationPct - _opts.ConcentrationThresholdPct) / _opts.ConcentrationScaleDivisor));
             }
         }
