@@ -17,8 +17,8 @@ public class ComplexityCalculator
     /// <summary>
     /// Thresholds are inclusive lower bounds: a score of 20 is Medium and 50 is High.
     /// </summary>
-    private const int LowThreshold = 20;
-    private const int HighThreshold = 50;
+    private const int LowThreshold = ScoringConstants.ComplexityLowThreshold;
+    private const int HighThreshold = ScoringConstants.ComplexityHighThreshold;
 
     public ComplexityCalculator()
     {
