@@ -97,7 +97,7 @@ public class SqlServerConnectionFactory
     /// A value of the form "ENV:NAME" is replaced by that environment variable; any other value is
     /// used as the literal password.
     /// </summary>
-    private static string ResolveSecret(string value)
+    private static string ResolveSecret(string? value)
     {
         if (string.IsNullOrWhiteSpace(value))
         {
@@ -125,7 +125,6 @@ public class SqlServerConnectionFactory
         return value;
     }
 
-#pragma warning disable CS8618
     private sealed class LordeVexConfig
     {
         public ConnectionConfig Connection { get; set; } = new();
